@@ -692,6 +692,8 @@ namespace LogBao
                 mainTab.Items.Add(ti);
                 mainTab.SelectedIndex = mainTab.Items.Count - 1;
                 UCobjs.Add(UCobjs.Count + 1, tuc1);
+                EChartobjs.Add(UCobjs.Count, new EChartsDataObj());
+                e.Handled = true;
             }
         }
         public void AddTabItem()
@@ -708,6 +710,10 @@ namespace LogBao
             UCobjs.Add(UCobjs.Count + 1, tuc1);
             EChartsDataObj edbj1 = new EChartsDataObj();
             EChartobjs.Add(UCobjs.Count, edbj1);
+        }
+        private void CloseTab_Click(object sender, RoutedEventArgs e)
+        {
+            CloseTabItem((sender as Button).Tag as TabItem);
         }
         public void CloseTabItem(TabItem ti)
         {
