@@ -42,6 +42,10 @@ namespace LogBao.Tests
             Assert.Equal("&from=x", mjj.SearchParas[0].para);
             Assert.Equal("2.0.0", mjj.NewVersion);
             Assert.Equal("", mjj.NewAutoUpdateVersion);
+            // MainWindow 不检查就读 Nav.url 和 SearchParas.Length
+            myJson bare = JsonJoke.jsonJokeDe("{\"Nav\":null}");
+            Assert.Equal("", bare.Nav.url);
+            Assert.Empty(bare.SearchParas);
 
             File.WriteAllText(path, Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"Nav\":")));
             Assert.Null(JsonJoke.jsonJokeDe(ComFunc.MyBase256(path)));
@@ -76,7 +80,7 @@ namespace LogBao.Tests
         }
 
         [Fact]
-        public void GroupConnectionOpensTheDatabaseLogManageCreates()
+        public void ConnectionsOpenTheDatabasesLogManageCreates()
         {
             // LogManage.AddNewGroup 建库的路径
             string filePath = ComFunc.CheckCreatPath("log") + "\\Group" + 9901 + ".db";
@@ -90,6 +94,13 @@ namespace LogBao.Tests
             using (SQLiteConnection conn = ComFunc.GetSqlConnection("9901"))
             {
                 Assert.Equal("192.0.2.1", new SQLiteCommand("SELECT ip FROM log", conn).ExecuteScalar());
+            }
+            // LogManage.InitLogCacheIndex 建的索引库
+            string indexPath = ComFunc.CheckCreatPath("data") + "\\LogIndexData.db";
+            SQLiteConnection.CreateFile(indexPath);
+            using (SQLiteConnection conn = ComFunc.GetSqlConnection("index"))
+            {
+                Assert.Equal(indexPath, conn.FileName);
             }
         }
     }
