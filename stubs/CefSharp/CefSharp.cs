@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using CefSharp.Wpf;
 
 namespace CefSharp
 {
