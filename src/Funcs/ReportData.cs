@@ -81,7 +81,7 @@ namespace LogBao.Funcs
             {
                 if (loopEnd > endToday) loopEnd = endToday;
                 long oneStart = loopStart;
-                long oneEnd = loopStart + 3600;
+                long oneEnd = ComFunc.GetTimeStamp(ComFunc.GetTimeObjFromStr(ComFunc.GetTimeFromStamp(loopStart, "yyyyMMddHH") + "5959", "yyyyMMddHHmmss"));
                 string caseData = "";
                 for (long i = 0; i < 24; i++)
                 {

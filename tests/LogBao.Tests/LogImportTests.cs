@@ -9,7 +9,7 @@ namespace LogBao.Tests
     public class LogImportTests
     {
         // 与 LogManage 建表语句相同
-        private static SQLiteConnection NewDb(string name, string create)
+        internal static SQLiteConnection NewDb(string name, string create)
         {
             SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(TestEnv.Root, name + Guid.NewGuid().ToString("N") + ".db"));
             conn.Open();

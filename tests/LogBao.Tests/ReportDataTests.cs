@@ -1,0 +1,43 @@
+using System.Data.SQLite;
+using System.IO;
+using LogBao.Funcs;
+using Xunit;
+
+namespace LogBao.Tests
+{
+    public class ReportDataTests
+    {
+        [Fact]
+        public void HourAndDayTrafficCountEachRecordOnce()
+        {
+            // 第一条在 22:37:34，23:37:34 和次日 01:00:00 正好落在旧代码第一小时的末尾
+            string text = "#Fields: date time c-ip cs-method cs-uri-stem sc-status sc-bytes\r\n"
+                + "2024-10-10 22:37:34 203.0.113.7 GET / 200 1000\r\n"
+                + "2024-10-10 22:50:00 203.0.113.7 GET / 200 500\r\n"
+                + "2024-10-10 23:10:00 203.0.113.7 GET / 200 2000\r\n"
+                + "2024-10-10 23:37:34 203.0.113.7 GET / 200 4000\r\n"
+                + "2024-10-11 00:30:00 203.0.113.7 GET / 200 8000\r\n"
+                + "2024-10-11 01:00:00 203.0.113.7 GET / 200 16000\r\n"
+                + "2024-10-11 01:20:00 203.0.113.7 GET / 200 32000\r\n";
+            string file = Path.Combine(TestEnv.Root, "report.log");
+            File.WriteAllText(file, text);
+            // 与 LogManage.AddNewGroup 一样建分组库
+            SQLiteConnection log = ComFunc.GetSqlConnection("901");
+            new SQLiteCommand("CREATE TABLE log(id INTEGER PRIMARY KEY AUTOINCREMENT,fileid int(10),ip varchar(15),time INTEGER,get varchar(10),url text(3048),http varchar(10),status int(3),filesize INTEGER,referer text(3048),useragent text(3048),timetoken int(10))", log).ExecuteNonQuery();
+            using SQLiteConnection index = LogImportTests.NewDb("index", "CREATE TABLE groupsIndex(id INTEGER PRIMARY KEY AUTOINCREMENT,gid int(10),filename varchar(255),filesize varchar(255),records int(10),records_ok int(10),md5 varchar(32) )");
+            LogImport.ImportFile(index, log, 901, file, 0);
+
+            MainWindow main = new MainWindow();
+            main.UCobjs[0] = new UC_my { Ids = "1", GroupId = "901" };
+            main.EChartobjs[0] = new EChartsDataObj();
+            main.connSet["901"] = log;
+
+            ReportData.GetEchartsData(main);
+            Assert.Equal("date =['2024101022','2024101023','2024101100','2024101101'];data =['1500','6000','8000','48000'];",
+                File.ReadAllText(main.EChartobjs[0].FS_DataFilePath.Substring("file:///".Length)));
+            ReportData.GetEchartsDataDay(main);
+            Assert.Equal("date =['2024/10/10','2024/10/11'];data =['7500','56000'];",
+                File.ReadAllText(main.EChartobjs[0].FS_DataFilePath.Substring("file:///".Length)));
+        }
+    }
+}
