@@ -9,6 +9,9 @@ namespace LogBao.Tests
     public class LogImportTests
     {
         // 与 LogManage 建表语句相同
+        internal const string CreateIndex = "CREATE TABLE groupsIndex(id INTEGER PRIMARY KEY AUTOINCREMENT,gid int(10),filename varchar(255),filesize varchar(255),records int(10),records_ok int(10),md5 varchar(32) )";
+        internal const string CreateLog = "CREATE TABLE log(id INTEGER PRIMARY KEY AUTOINCREMENT,fileid int(10),ip varchar(15),time INTEGER,get varchar(10),url text(3048),http varchar(10),status int(3),filesize INTEGER,referer text(3048),useragent text(3048),timetoken int(10))";
+
         internal static SQLiteConnection NewDb(string name, string create)
         {
             SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(TestEnv.Root, name + Guid.NewGuid().ToString("N") + ".db"));
@@ -21,8 +24,8 @@ namespace LogBao.Tests
         {
             string file = Path.Combine(TestEnv.Root, Guid.NewGuid().ToString("N") + ".log");
             File.WriteAllText(file, text);
-            using SQLiteConnection index = NewDb("index", "CREATE TABLE groupsIndex(id INTEGER PRIMARY KEY AUTOINCREMENT,gid int(10),filename varchar(255),filesize varchar(255),records int(10),records_ok int(10),md5 varchar(32) )");
-            using SQLiteConnection log = NewDb("group", "CREATE TABLE log(id INTEGER PRIMARY KEY AUTOINCREMENT,fileid int(10),ip varchar(15),time INTEGER,get varchar(10),url text(3048),http varchar(10),status int(3),filesize INTEGER,referer text(3048),useragent text(3048),timetoken int(10))");
+            using SQLiteConnection index = NewDb("index", CreateIndex);
+            using SQLiteConnection log = NewDb("group", CreateLog);
             LogImport.ImportFile(index, log, 3, file, logType);
 
             SQLiteDataReader r = new SQLiteCommand("SELECT id,gid,filename,filesize,records,records_ok,md5 FROM groupsIndex", index).ExecuteReader();

@@ -23,8 +23,8 @@ namespace LogBao.Tests
             File.WriteAllText(file, text);
             // 与 LogManage.AddNewGroup 一样建分组库
             SQLiteConnection log = ComFunc.GetSqlConnection("901");
-            new SQLiteCommand("CREATE TABLE log(id INTEGER PRIMARY KEY AUTOINCREMENT,fileid int(10),ip varchar(15),time INTEGER,get varchar(10),url text(3048),http varchar(10),status int(3),filesize INTEGER,referer text(3048),useragent text(3048),timetoken int(10))", log).ExecuteNonQuery();
-            using SQLiteConnection index = LogImportTests.NewDb("index", "CREATE TABLE groupsIndex(id INTEGER PRIMARY KEY AUTOINCREMENT,gid int(10),filename varchar(255),filesize varchar(255),records int(10),records_ok int(10),md5 varchar(32) )");
+            new SQLiteCommand(LogImportTests.CreateLog, log).ExecuteNonQuery();
+            using SQLiteConnection index = LogImportTests.NewDb("index", LogImportTests.CreateIndex);
             LogImport.ImportFile(index, log, 901, file, 0);
 
             MainWindow main = new MainWindow();
