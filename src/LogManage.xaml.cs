@@ -227,6 +227,7 @@ namespace LogBao
                     tempCon.Dispose();
                     (this.Owner as MainWindow).connSet[gId] = null;
                 }
+                Timer timer = null;
                 timer = new Timer(
                     (a) =>
                     {
@@ -234,10 +235,14 @@ namespace LogBao
                         {
                             try
                             {
+                                //没释放的SQLite命令还占着库文件，回收后才能删除
+                                GC.Collect();
+                                GC.WaitForPendingFinalizers();
                                 System.IO.File.Delete(path);
                             }
                             catch (Exception eeee)
                             {
+                                timer.Dispose();
                                 MessageBox.Show(eeee.Message);
                             }
 
@@ -279,8 +284,6 @@ namespace LogBao
             sda.Update(dt);
 
         }
-
-        Timer timer = null;
 
         private void Win_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -454,6 +457,9 @@ namespace LogBao
             {
                 strb.Append("username:").Append(sdr.GetString(0)).Append("\n").Append("password:").Append(sdr.GetString(1));
             }
+            sdr.Close();
+            cmd.Dispose();
+            conn.Close();
         }
 
         private void CheckBox_Loaded(object sender, RoutedEventArgs e)

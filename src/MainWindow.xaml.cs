@@ -325,34 +325,35 @@ namespace LogBao
                 }
                 
                 string searchUrl = "";
+                string keyWord = Uri.EscapeDataString(keyWordBox.Text);
                 switch (searchType.Text)
                 {
                     case "百度":
-                        searchUrl = "https://www.baidu.com/s?word=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://www.baidu.com/s?word=" + keyWord + urlpara;
                         break;
                     case "百度移动":
-                        searchUrl = "https://m.baidu.com/s?word=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://m.baidu.com/s?word=" + keyWord + urlpara;
                         break;
                     case "360":
-                        searchUrl = "https://www.so.com/s?q=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://www.so.com/s?q=" + keyWord + urlpara;
                         break;
                     case "360移动":
-                        searchUrl = "https://m.so.com/s?q=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://m.so.com/s?q=" + keyWord + urlpara;
                         break;
                     case "搜狗":
-                        searchUrl = "https://www.sogou.com/web?query=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://www.sogou.com/web?query=" + keyWord + urlpara;
                         break;
                     case "搜狗移动":
-                        searchUrl = "https://wap.sogou.com/web/searchList.jsp?keyword=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://wap.sogou.com/web/searchList.jsp?keyword=" + keyWord + urlpara;
                         break;
                     case "神马搜索":
-                        searchUrl = "https://m.sm.cn/s?q=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://m.sm.cn/s?q=" + keyWord + urlpara;
                         break;
                     case "谷歌":
-                        searchUrl = "https://www.google.com/search?q=" + keyWordBox.Text + urlpara;
+                        searchUrl = "https://www.google.com/search?q=" + keyWord + urlpara;
                         break;
                     case "Bing":
-                        searchUrl = "http://cn.bing.com/search?q=" + keyWordBox.Text + urlpara;
+                        searchUrl = "http://cn.bing.com/search?q=" + keyWord + urlpara;
                         break;
                 }
                 try
@@ -410,31 +411,32 @@ namespace LogBao
             if (!string.IsNullOrEmpty(keyWordBox01.Text))
             {
                 string searchUrl = "";
+                string keyWord01 = Uri.EscapeDataString(keyWordBox01.Text);
                 switch (searchType01.Text)
                 {
                     case "百度":
-                        searchUrl = "https://www.baidu.com/s?wd=" + keyWordBox01.Text;
+                        searchUrl = "https://www.baidu.com/s?wd=" + keyWord01;
                         break;
                     case "百度移动":
-                        searchUrl = "https://m.baidu.com/s?wd=" + keyWordBox01.Text;
+                        searchUrl = "https://m.baidu.com/s?wd=" + keyWord01;
                         break;
                     case "360":
-                        searchUrl = "https://www.so.com/s?q=" + keyWordBox01.Text;
+                        searchUrl = "https://www.so.com/s?q=" + keyWord01;
                         break;
                     case "360移动":
-                        searchUrl = "https://m.so.com/s?q=" + keyWordBox01.Text;
+                        searchUrl = "https://m.so.com/s?q=" + keyWord01;
                         break;
                     case "搜狗":
-                        searchUrl = "https://www.sogou.com/web?query=" + keyWordBox01.Text;
+                        searchUrl = "https://www.sogou.com/web?query=" + keyWord01;
                         break;
                     case "搜狗移动":
-                        searchUrl = "https://wap.sogou.com/web/searchList.jsp?keyword=" + keyWordBox01.Text;
+                        searchUrl = "https://wap.sogou.com/web/searchList.jsp?keyword=" + keyWord01;
                         break;
                     case "谷歌":
-                        searchUrl = "http://cn.bing.com/search?q=" + keyWordBox01.Text;
+                        searchUrl = "http://cn.bing.com/search?q=" + keyWord01;
                         break;
                     case "Bing":
-                        searchUrl = "http://cn.bing.com/search?q=" + keyWordBox01.Text;
+                        searchUrl = "http://cn.bing.com/search?q=" + keyWord01;
                         break;
                 }
                 try
@@ -529,8 +531,10 @@ namespace LogBao
                 catch (Exception e1)
                 {
                     MessageBox.Show(e1.Message);
+                    wb.Dispose();
                     return;
                 }
+                wb.Dispose();
             }
             myJson mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(ju2));
             App.JJ = mjj;
@@ -557,19 +561,21 @@ namespace LogBao
                 {
                     hours = int.Parse(mjj.initJokePerHours);
                 }
-                if (Math.Ceiling((decimal)(ctemp / 10000000 / 60)) > hours)
+                if (Math.Ceiling((decimal)(ctemp / 10000000 / 3600)) > hours)
                 {
                     WebClient wb = new WebClient();
                     try
                     {
                         byte[] bdate = wb.DownloadData(ju1);
                         File.WriteAllBytes(ju2, bdate);
-                        App.JJ = JsonJoke.jsonJokeDe(ComFunc.MyBase256(ju2));
+                        mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(ju2));
+                        App.JJ = mjj;
                         isSuccess = true;
                     }
                     catch (Exception e1)
                     {
                         MessageBox.Show(e1.Message);
+                        wb.Dispose();
                         return;
                     }
                     wb.Dispose();
@@ -613,6 +619,7 @@ namespace LogBao
                 catch (Exception e1)
                 {
                     MessageBox.Show(e1.Message);
+                    File.Delete(thepath);
                 }
                 wb.Dispose();
                 if (File.Exists(thepath))

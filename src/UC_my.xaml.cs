@@ -59,6 +59,7 @@ namespace LogBao
             {
                 dt.Load(reader);
             }
+            cmd.Dispose();
             logGrid.ItemsSource = dt.DefaultView;
             e.Handled = true;
         }

@@ -34,39 +34,50 @@ namespace LogBao
 
             int records = 0, recordsOk = 0;
             string[] fields = new string[0];
-            using (SQLiteTransaction tran = logConn.BeginTransaction())
+            try
             {
-                SQLiteCommand ins = new SQLiteCommand("INSERT INTO log(fileid,ip,time,get,url,http,status,filesize,referer,useragent,timetoken) VALUES(@fileid,@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9)", logConn, tran);
-                foreach (string line in File.ReadLines(fileName))
+                using (SQLiteTransaction tran = logConn.BeginTransaction())
                 {
-                    if (line.Trim() == "")
+                    SQLiteCommand ins = new SQLiteCommand("INSERT INTO log(fileid,ip,time,get,url,http,status,filesize,referer,useragent,timetoken) VALUES(@fileid,@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9)", logConn, tran);
+                    foreach (string line in File.ReadLines(fileName))
                     {
-                        continue;
-                    }
-                    if (logType == 0 && line.StartsWith("#"))
-                    {
-                        if (line.StartsWith("#Fields:"))
+                        if (line.Trim() == "")
                         {
-                            fields = line.Substring(8).Trim().Split(' ');
+                            continue;
                         }
-                        continue;
+                        if (logType == 0 && line.StartsWith("#"))
+                        {
+                            if (line.StartsWith("#Fields:"))
+                            {
+                                fields = line.Substring(8).Trim().Split(' ');
+                            }
+                            continue;
+                        }
+                        records++;
+                        object[] row = logType == 0 ? ParseIis(line, fields) : ParseNcsa(line);
+                        if (row == null)
+                        {
+                            continue;
+                        }
+                        ins.Parameters.Clear();
+                        ins.Parameters.AddWithValue("@fileid", fileId);
+                        for (int i = 0; i < row.Length; i++)
+                        {
+                            ins.Parameters.AddWithValue("@p" + i, row[i]);
+                        }
+                        ins.ExecuteNonQuery();
+                        recordsOk++;
                     }
-                    records++;
-                    object[] row = logType == 0 ? ParseIis(line, fields) : ParseNcsa(line);
-                    if (row == null)
-                    {
-                        continue;
-                    }
-                    ins.Parameters.Clear();
-                    ins.Parameters.AddWithValue("@fileid", fileId);
-                    for (int i = 0; i < row.Length; i++)
-                    {
-                        ins.Parameters.AddWithValue("@p" + i, row[i]);
-                    }
-                    ins.ExecuteNonQuery();
-                    recordsOk++;
+                    tran.Commit();
                 }
-                tran.Commit();
+            }
+            catch (Exception)
+            {
+                //日志行已回滚，索引记录也删掉
+                cmd.Parameters.Clear();
+                cmd.CommandText = "DELETE FROM groupsIndex WHERE id=" + fileId;
+                cmd.ExecuteNonQuery();
+                throw;
             }
             cmd.Parameters.Clear();
             cmd.CommandText = "UPDATE groupsIndex SET records=" + records + ",records_ok=" + recordsOk + " WHERE id=" + fileId;

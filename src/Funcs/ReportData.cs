@@ -55,6 +55,7 @@ namespace LogBao.Funcs
             }
             else
             {
+                reader.Close();
                 MessageBox.Show("没有数据，无法进行分析");
                 return;
             }
@@ -170,6 +171,7 @@ namespace LogBao.Funcs
             }
             else
             {
+                reader.Close();
                 MessageBox.Show("没有数据，无法进行分析");
                 return;
             }
@@ -311,7 +313,8 @@ namespace LogBao.Funcs
                     tmpWd = tmpWd + "or url LIKE '%" + wd + "%' ";
                 }
             }
-            command.CommandText = "SELECT ip,url FROM log WHERE fileid IN (" + tp.Ids + ") and (" + tmpWd + ") group by ip ORDER BY time";
+            // 没有恶意词时不匹配任何记录
+            command.CommandText = "SELECT ip,url FROM log WHERE fileid IN (" + tp.Ids + ") and (" + (tmpWd == "" ? "0" : tmpWd) + ") group by ip ORDER BY time";
             SQLiteDataReader reader4;
             try
             {
@@ -1108,7 +1111,7 @@ namespace LogBao.Funcs
             EChartsDataObj EChart = MainForm.EChartobjs[TabId];
 
             // 检查是否创建文件，有的话，不创建
-            string tmpName = @"\FSref_" + ComFunc.Md5Hash(tp.Ids) + @".js";
+            string tmpName = @"\FSref3_" + ComFunc.Md5Hash(tp.Ids) + @".js";
             string filePath = ComFunc.CheckCreatPath("cache") + tmpName;
             if (File.Exists(filePath))
             {
