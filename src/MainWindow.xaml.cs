@@ -23,7 +23,7 @@ namespace LogBao
     public partial class MainWindow : Window
     {
         //委托
-        public delegate void xxx(object s);
+        public delegate void WordSearchDelegate(object s);
         //tab里的对象注册表
         public Dictionary<int, UC_my> UCobjs = new Dictionary<int, UC_my>();
         public Dictionary<int, EChartsDataObj> EChartobjs = new Dictionary<int, EChartsDataObj>();
@@ -47,8 +47,7 @@ namespace LogBao
             mainTab.Items.Add(ti);
             mainTab.SelectedIndex = mainTab.Items.Count - 1;
             UCobjs.Add(1, tuc1);
-            EChartsDataObj edbj1 = new EChartsDataObj();
-            EChartobjs.Add(1, edbj1);
+            EChartobjs.Add(1, new EChartsDataObj());
         }
         public void SetFileId(string ids,string groupid,string domain,bool isFromTextboxNow, string strFollowip = "")
         {
@@ -228,8 +227,7 @@ namespace LogBao
             var eobj = EChartobjs[TabCurNumAna];
             if (!string.IsNullOrEmpty(eobj.FS_DataFilePath))
             {
-                var tempEnScp = eobj.FS_DataFilePath.Replace("\\", "/");
-                wb_report.ExecuteScriptAsync("dataFile='" + tempEnScp + "'");
+                wb_report.ExecuteScriptAsync("dataFile='" + eobj.FS_DataFilePath.Replace("\\", "/") + "'");
             }
             
         }
@@ -237,10 +235,10 @@ namespace LogBao
         public void wordsearch(string str)
         {
             this.topBtn03.Dispatcher.Invoke(
-                 new xxx(this.yyy),
+                 new WordSearchDelegate(this.DoWordSearch),
                    new object[] { str });
         }
-        public void yyy(object s)
+        public void DoWordSearch(object s)
         {
             string strWord = s as string;
             this.topBtn03.RaiseEvent(new RoutedEventArgs(Button.ClickEvent, this.topBtn03));
@@ -504,45 +502,45 @@ namespace LogBao
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string thestr = "";
+            string machineNum = "";
             if (ComFunc.GetMacAddress() == "")
             {
-                thestr = "999";
+                machineNum = "999";
             }
             else
             {
-                thestr = ComFunc.Md52Num(ComFunc.GetMacAddress());
+                machineNum = ComFunc.Md52Num(ComFunc.GetMacAddress());
             }
-            var ju1 = "http://www.vendor.example/deskapp/02logbao/j.php?qqq=" + thestr;
+            var configUrl = "http://www.vendor.example/deskapp/02logbao/j.php?qqq=" + machineNum;
             string strjName = "jqw.qwdqwaqwt".Replace("qw", "");
-            var ju2 = ComFunc.CheckCreatPath("data") + "/" + strjName;
+            var configPath = ComFunc.CheckCreatPath("data") + "/" + strjName;
             bool isInit = true;
             bool isSuccess = false;
-            if (!File.Exists(ju2))
+            if (!File.Exists(configPath))
             {
-                WebClient wb = new WebClient();
+                WebClient webClient = new WebClient();
                 try
                 {
-                    byte[] bdate = wb.DownloadData(ju1);
-                    File.WriteAllBytes(ju2,bdate);
+                    byte[] bdate = webClient.DownloadData(configUrl);
+                    File.WriteAllBytes(configPath,bdate);
                     isInit = false;
                     isSuccess = true;
                 }
                 catch (Exception e1)
                 {
                     MessageBox.Show(e1.Message);
-                    wb.Dispose();
+                    webClient.Dispose();
                     return;
                 }
-                wb.Dispose();
+                webClient.Dispose();
             }
-            myJson mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(ju2));
+            myJson mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(configPath));
             App.JJ = mjj;
             if (mjj == null)
             {
                 try
                 {
-                    File.Delete(ju2);
+                    File.Delete(configPath);
                 }
                 catch (Exception e1)
                 {
@@ -552,49 +550,46 @@ namespace LogBao
             }
             if (isInit)
             {
-                long ctemp1 = System.DateTime.Now.ToFileTime();
-                DateTime dyj = System.DateTime.Parse(mjj.Date);
-                long ctemp2 = dyj.ToFileTime();
-                long ctemp = ctemp1 - ctemp2;
+                long configAge = DateTime.Now.ToFileTime() - DateTime.Parse(mjj.Date).ToFileTime();
                 int hours = 60;
                 if (!string.IsNullOrEmpty(mjj.initJokePerHours))
                 {
                     hours = int.Parse(mjj.initJokePerHours);
                 }
-                if (Math.Ceiling((decimal)(ctemp / 10000000 / 3600)) > hours)
+                if (configAge / TimeSpan.TicksPerHour > hours)
                 {
-                    WebClient wb = new WebClient();
+                    WebClient webClient = new WebClient();
                     try
                     {
-                        byte[] bdate = wb.DownloadData(ju1);
-                        File.WriteAllBytes(ju2, bdate);
-                        mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(ju2));
+                        byte[] bdate = webClient.DownloadData(configUrl);
+                        File.WriteAllBytes(configPath, bdate);
+                        mjj = JsonJoke.jsonJokeDe(ComFunc.MyBase256(configPath));
                         App.JJ = mjj;
                         isSuccess = true;
                     }
                     catch (Exception e1)
                     {
                         MessageBox.Show(e1.Message);
-                        wb.Dispose();
+                        webClient.Dispose();
                         return;
                     }
-                    wb.Dispose();
+                    webClient.Dispose();
                 }
             }
             if (!isSuccess)
             {
                 return;
             }
-            string thelogpath = AppDomain.CurrentDomain.BaseDirectory + "AutoUpdate.exe";
-            string theedi = ComFunc.GetExeEdition(thelogpath);
+            string autoUpdatePath = AppDomain.CurrentDomain.BaseDirectory + "AutoUpdate.exe";
+            string autoUpdateEdition = ComFunc.GetExeEdition(autoUpdatePath);
             bool isNewAutoUpdateVersion = false;
-            if (File.Exists(thelogpath))
+            if (File.Exists(autoUpdatePath))
             {
                 if (App.JJ != null && App.JJ.NewAutoUpdateVersion != "")
                 {
-                    Version create1 = new Version(theedi);
-                    Version create2 = new Version(mjj.NewAutoUpdateVersion);
-                    if (create1.CompareTo(create2) < 0)
+                    Version curVersion = new Version(autoUpdateEdition);
+                    Version newVersion = new Version(mjj.NewAutoUpdateVersion);
+                    if (curVersion.CompareTo(newVersion) < 0)
                     {
                         isNewAutoUpdateVersion = true;
                     }
@@ -609,11 +604,11 @@ namespace LogBao
             }
             if (isNewAutoUpdateVersion)
             {
-                WebClient wb = new WebClient();
+                WebClient webClient = new WebClient();
                 string thepath = ComFunc.CheckCreatPath("updTemp") + "\\AutoUpdate.zip";
                 try
                 {
-                    byte[] bdate = wb.DownloadData(mjj.NewAutoUpdateVersionFileUrl);
+                    byte[] bdate = webClient.DownloadData(mjj.NewAutoUpdateVersionFileUrl);
                     File.WriteAllBytes(thepath, bdate);
                 }
                 catch (Exception e1)
@@ -621,7 +616,7 @@ namespace LogBao
                     MessageBox.Show(e1.Message);
                     File.Delete(thepath);
                 }
-                wb.Dispose();
+                webClient.Dispose();
                 if (File.Exists(thepath))
                 {
                     try
@@ -634,13 +629,12 @@ namespace LogBao
                     }
                 }
             }
-            string temptype1 = Properties.Settings.Default.AutoUpdateType;
-            string temped1 = ComFunc.GetEdition();
+            string updateType = Properties.Settings.Default.AutoUpdateType;
             if (App.JJ != null && App.JJ.NewVersion != "")
             {
-                Version create1 = new Version(temped1);
-                Version create2 = new Version(mjj.NewVersion);
-                if (create1.CompareTo(create2) >= 0)
+                Version curVersion = new Version(ComFunc.GetEdition());
+                Version newVersion = new Version(mjj.NewVersion);
+                if (curVersion.CompareTo(newVersion) >= 0)
                 {
                     return;
                 }
@@ -649,11 +643,11 @@ namespace LogBao
             {
                 return;
             }
-            if (temptype1 == "auto")
+            if (updateType == "auto")
             {
                 return;
             }
-            if (temptype1 == "prompt")
+            if (updateType == "prompt")
             {
                 if (MessageBox.Show(App.JJ.NewVersionTip + "\r\n" + "现在更新？", "有更新", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
@@ -663,7 +657,7 @@ namespace LogBao
                     return;
                 }
             }
-            if (temptype1 == "hand")
+            if (updateType == "hand")
             {
                 return;
             }
@@ -715,8 +709,7 @@ namespace LogBao
             mainTab.Items.Add(ti);
             mainTab.SelectedIndex = mainTab.Items.Count - 1;
             UCobjs.Add(UCobjs.Count + 1, tuc1);
-            EChartsDataObj edbj1 = new EChartsDataObj();
-            EChartobjs.Add(UCobjs.Count, edbj1);
+            EChartobjs.Add(UCobjs.Count, new EChartsDataObj());
         }
         private void CloseTab_Click(object sender, RoutedEventArgs e)
         {
