@@ -195,12 +195,11 @@ namespace LogBao
         private void RenameCommand(object sender, ExecutedRoutedEventArgs e)
         {
             ListBoxItem listItem = (ListBoxItem)e.OriginalSource;
-            string typeName = "TextBlock";
-            ArrayList childs = ComFunc.GetVTreeChild(listItem, typeName);
-            ArrayList par = ComFunc.GetVTreeChild(listItem, "TextBox");
-            tbbb = (TextBlock)childs[0];
-            tccc = (TextBox)par[0];
-            EditGroup editGroup = new EditGroup(tbbb, tccc);
+            ArrayList childs = ComFunc.GetVTreeChild(listItem, "TextBlock");
+            ArrayList boxes = ComFunc.GetVTreeChild(listItem, "TextBox");
+            nameBlock = (TextBlock)childs[0];
+            nameBox = (TextBox)boxes[0];
+            EditGroup editGroup = new EditGroup(nameBlock, nameBox);
             editGroup.Owner = this;
             editGroup.Show();
         }
@@ -209,10 +208,9 @@ namespace LogBao
             if (MessageBox.Show("将会删除该分组，以及相关数据，要删除点“确定”", "删除分组", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 ListBoxItem listItem = (ListBoxItem)e.OriginalSource;
-                string typeName = "TextBlock";
-                ArrayList childs = ComFunc.GetVTreeChild(listItem, typeName);
-                tbbb = (TextBlock)childs[0];
-                string gId = tbbb.Tag.ToString();
+                ArrayList childs = ComFunc.GetVTreeChild(listItem, "TextBlock");
+                nameBlock = (TextBlock)childs[0];
+                string gId = nameBlock.Tag.ToString();
                 string path = ComFunc.CheckCreatPath("log") + "\\Group" + gId + ".db";
                 SQLiteCommand cmd = new SQLiteCommand();
                 cmd.Connection = conn;
@@ -240,10 +238,10 @@ namespace LogBao
                                 GC.WaitForPendingFinalizers();
                                 System.IO.File.Delete(path);
                             }
-                            catch (Exception eeee)
+                            catch (Exception ee)
                             {
                                 timer.Dispose();
-                                MessageBox.Show(eeee.Message);
+                                MessageBox.Show(ee.Message);
                             }
 
                         }
@@ -265,12 +263,12 @@ namespace LogBao
             e.Handled = true;
         }
 
-        private TextBlock tbbb;
-        private TextBox tccc;
+        private TextBlock nameBlock;
+        private TextBox nameBox;
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            tbbb.Visibility = Visibility.Visible;
-            tccc.Visibility = Visibility.Collapsed;
+            nameBlock.Visibility = Visibility.Visible;
+            nameBox.Visibility = Visibility.Collapsed;
             SQLiteCommandBuilder scb = new SQLiteCommandBuilder(sda);
             sda.Update(dt);
             e.Handled = true;
@@ -350,8 +348,8 @@ namespace LogBao
                     alp.GroupId = int.Parse(dv["id"].ToString());
                     alp.Owner = this;
                     alp.Show();
-                    Thread test = new Thread(alp.InputLog);
-                    test.Start();
+                    Thread importThread = new Thread(alp.InputLog);
+                    importThread.Start();
                     IsImportingLog = true;
                 }
                 else
@@ -410,8 +408,8 @@ namespace LogBao
                 alp.GroupId = int.Parse(dv["id"].ToString());
                 alp.Owner = this;
                 alp.Show();
-                Thread test = new Thread(alp.InputLog);
-                test.Start();
+                Thread importThread = new Thread(alp.InputLog);
+                importThread.Start();
                 IsImportingLog = true;
             }
             else
