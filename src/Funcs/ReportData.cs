@@ -396,7 +396,7 @@ namespace LogBao.Funcs
             int k6num = 0;
             foreach (var member in dic6x)
             {
-                var strSeg = ComFunc.AddSlashMy(System.Text.RegularExpressions.Regex.Replace(member.Key, @"\|[\d\w]+$", ""));
+                var strSeg = ComFunc.AddSlashMy(Regex.Replace(member.Key, @"\|[\d\w]+$", ""));
                 string lastSeg = ComFunc.AddSlashMy(dic6agent[member.Key]);
                 if (jsCommandStr4 == "ipgroup=[")
                 {
@@ -732,7 +732,7 @@ namespace LogBao.Funcs
                 }
                 else
                 {
-                    string tmpdirname = System.Text.RegularExpressions.Regex.Replace(readerUrl, @"^/[^/]+", "");
+                    string tmpdirname = Regex.Replace(readerUrl, @"^/[^/]+", "");
                     if (Dir7AllList.ContainsKey(readerList[0]))
                     {
                         if (Dir7AllList[readerList[0]].ContainsKey(tmpdirname))
@@ -873,7 +873,7 @@ namespace LogBao.Funcs
                 }
                 else
                 {
-                    string ref8Host = System.Text.RegularExpressions.Regex.Match(readerUrl, @"^http(?:s*)\://([^/]+)").Groups[1].Value;
+                    string ref8Host = Regex.Match(readerUrl, @"^http(?:s*)\://([^/]+)").Groups[1].Value;
                     if (ref8Host == "")
                     {
                         int anum = readerUrl.Length > 10 ? 10 : readerUrl.Length;
@@ -883,17 +883,17 @@ namespace LogBao.Funcs
                     string ref8Char = "";
                     if (ref8Host.IndexOf("baidu.com") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)word=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)word=([^&]+)");
                         if (!ref8Key1.Success)
                         {
-                            ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)wd=([^&]+)");
+                            ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)wd=([^&]+)");
                             if (!ref8Key1.Success)
                             {
-                                ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)w=(?:\d+_\d+_)([^&]+)");
+                                ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)w=(?:\d+_\d+_)([^&]+)");
                             }
                         }
                         ref8Key = ref8Key1.Groups[1].Value;
-                        System.Text.RegularExpressions.Match ref8Char1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
+                        Match ref8Char1 = Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
                         if (ref8Char1.Groups[1].Value == "gb18030" || ref8Char1.Groups[1].Value == "gbk")
                         {
                             ref8Char = "gb18030";
@@ -909,25 +909,25 @@ namespace LogBao.Funcs
                     }
                     else if (ref8Host.IndexOf("baiducontent.com") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)query=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)query=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "gb18030";
                     }
                     else if (ref8Host.IndexOf("sm.cn") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "utf-8";
                     }
                     else if (ref8Host.IndexOf("sogou.com") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)keyword=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)keyword=([^&]+)");
                         if (!ref8Key1.Success)
                         {
-                            ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)query=([^&]+)");
+                            ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)query=([^&]+)");
                         }
                         ref8Key = ref8Key1.Groups[1].Value;
-                        System.Text.RegularExpressions.Match ref8Char1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
+                        Match ref8Char1 = Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
                         if (ref8Char1.Groups[1].Value == "gb18030" || ref8Char1.Groups[1].Value == "gbk")
                         {
                             ref8Char = "gb18030";
@@ -943,9 +943,9 @@ namespace LogBao.Funcs
                     }
                     else if (ref8Host.IndexOf("so.com") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
-                        System.Text.RegularExpressions.Match ref8Char1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
+                        Match ref8Char1 = Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
                         if (ref8Char1.Groups[1].Value == "gb18030" || ref8Char1.Groups[1].Value == "gbk")
                         {
                             ref8Char = "gb18030";
@@ -961,25 +961,25 @@ namespace LogBao.Funcs
                     }
                     else if (ref8Host.IndexOf(".google.") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "utf-8";
                     }
                     else if (ref8Host.IndexOf(".yandex.") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)text=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)text=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "utf-8";
                     }
                     else if (ref8Host.IndexOf(".bing.") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "utf-8";
                     }
                     else if (ref8Host.IndexOf(".yahoo.") > -1)
                     {
-                        System.Text.RegularExpressions.Match ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)p=([^&]+)");
+                        Match ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)p=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         ref8Char = "utf-8";
                     }
@@ -1009,7 +1009,7 @@ namespace LogBao.Funcs
                     }
                     if (ref8Key.IndexOf('%') > -1)
                     {
-                        ref8Key = HttpUtility.UrlDecode(ref8Key, System.Text.Encoding.GetEncoding(ref8Char));
+                        ref8Key = HttpUtility.UrlDecode(ref8Key, Encoding.GetEncoding(ref8Char));
                     }
                     if (ref8Key == "")
                     {
@@ -1151,15 +1151,14 @@ namespace LogBao.Funcs
                 }
                 else
                 {
-                    System.Text.RegularExpressions.Match ref8Host1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"^http(?:s*)\://([^/]+)");
-                    string ref8Host = ref8Host1.Groups[1].Value;
-                    System.Text.RegularExpressions.Match ref8Key1;
+                    string ref8Host = Regex.Match(readerUrl, @"^http(?:s*)\://([^/]+)").Groups[1].Value;
+                    Match ref8Key1;
                     string ref8Key = "";
                     string ref8Char = "utf-8";
                     if (ref8Host.IndexOf("baidu.com") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)word=([^&]+)");
-                        System.Text.RegularExpressions.Match ref8Char1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)word=([^&]+)");
+                        Match ref8Char1 = Regex.Match(readerUrl, @"(?:\?|&)ie=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                         if (ref8Char1.Groups[1].Value == "gb18030")
                         {
@@ -1172,37 +1171,37 @@ namespace LogBao.Funcs
                     }
                     else if (ref8Host.IndexOf("sm.cn") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf("sogou.com") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)keyword=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)keyword=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf("so.com") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf(".google.") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf(".yandex.") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)text=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)text=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf(".bing.") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)q=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
                     else if (ref8Host.IndexOf(".yahoo.") > -1)
                     {
-                        ref8Key1 = System.Text.RegularExpressions.Regex.Match(readerUrl, @"(?:\?|&)p=([^&]+)");
+                        ref8Key1 = Regex.Match(readerUrl, @"(?:\?|&)p=([^&]+)");
                         ref8Key = ref8Key1.Groups[1].Value;
                     }
 
@@ -1213,7 +1212,7 @@ namespace LogBao.Funcs
                     }
                     if (ref8Word.IndexOf('%') > -1)
                     {
-                        ref8Word = HttpUtility.UrlDecode(ref8Word, System.Text.Encoding.GetEncoding(ref8Char));
+                        ref8Word = HttpUtility.UrlDecode(ref8Word, Encoding.GetEncoding(ref8Char));
                     }
                     if (ref8Word == "")
                     {
